@@ -1,0 +1,7 @@
+namespace MSLib.Debugger
+{
+    public enum DebugLevel
+    {
+        L5_Information = 5
+    }
+}
