@@ -19,10 +19,15 @@ public static class StorageServer
     }
 
     // Starts listening before it returns; the task runs until the process ends.
-    public static async Task Serve(int port)
+    public static Task Serve(int port)
     {
         var listener = new TcpListener(IPAddress.Loopback, port);
         listener.Start();
+        return Accept(listener);
+    }
+
+    static async Task Accept(TcpListener listener)
+    {
         while (true)
         {
             TcpClient client = await listener.AcceptTcpClientAsync();

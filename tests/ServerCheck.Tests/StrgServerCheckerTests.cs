@@ -93,7 +93,8 @@ public class StrgServerCheckerTests : IDisposable
     public void MissingMasterPortFallsBackTo4505()
     {
         File.WriteAllText(Ini, "[Common]\n");
-        _ = StorageServer.Serve(4506);
+        try { _ = StorageServer.Serve(4506); }
+        catch (SocketException) { } // a stand-in started by hand listens there already
         Assert.True(Check().result);
         Assert.Contains("[ERROR] CheckHeartBeat ConnectSession MasterPort", m_Log.ToString());
     }
