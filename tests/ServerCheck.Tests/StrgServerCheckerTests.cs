@@ -68,16 +68,17 @@ public class StrgServerCheckerTests : IDisposable
     public void TimerRaisesEventEachTickUntilStopped()
     {
         _ = StorageServer.Serve(UseFreeMasterPort());
-        var checker = new StrgServerChecker(1000, 1000, 500, 2);
-        int count = 0;
-        checker.Event += e => { Assert.True(e.ResponseCode); Interlocked.Increment(ref count); };
-        checker.StartTimer(1500);
-        Thread.Sleep(4000);
+        var checker = new StrgServerChecker(1000, 500, 250, 2); // a check takes at most 1 s, less than a tick
+        var events = new System.Collections.Concurrent.ConcurrentQueue<bool>();
+        checker.Event += e => events.Enqueue(e.ResponseCode);
+        checker.StartTimer(1200);
+        Thread.Sleep(3000);
         checker.StopTimer();
-        int stopped = count;
+        int stopped = events.Count;
+        Thread.Sleep(1500);
         Assert.True(stopped >= 2);
-        Thread.Sleep(2000);
-        Assert.Equal(stopped, count);
+        Assert.Equal(stopped, events.Count);
+        Assert.All(events, Assert.True);
     }
 
     [Fact]
