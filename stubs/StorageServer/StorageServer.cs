@@ -6,36 +6,39 @@
 using System;
 using System.Net;
 using System.Net.Sockets;
-using System.Threading.Tasks;
+using System.Threading;
 
 public static class StorageServer
 {
     public static void Main(string[] args)
     {
         int port = args.Length > 0 ? int.Parse(args[0]) : 4506;
-        Task serving = Serve(port);
+        Serve(port);
         Console.WriteLine("storage server stand-in listening on 127.0.0.1:" + port);
-        serving.Wait();
+        Thread.Sleep(Timeout.Infinite);
     }
 
-    // Starts listening before it returns; the task runs until the process ends.
-    public static Task Serve(int port)
+    // Starts listening before it returns; a thread accepts and one thread a connection answers it.
+    public static void Serve(int port)
     {
         var listener = new TcpListener(IPAddress.Loopback, port);
         listener.Start();
-        return Accept(listener);
-    }
-
-    static async Task Accept(TcpListener listener)
-    {
-        while (true)
+        Start(() =>
         {
-            TcpClient client = await listener.AcceptTcpClientAsync();
-            _ = Answer(client);
-        }
+            while (true)
+            {
+                TcpClient client = listener.AcceptTcpClient();
+                Start(() => Answer(client));
+            }
+        });
     }
 
-    static async Task Answer(TcpClient client)
+    static void Start(ThreadStart run)
+    {
+        new Thread(run) { IsBackground = true }.Start();
+    }
+
+    static void Answer(TcpClient client)
     {
         using (client)
         using (NetworkStream stream = client.GetStream())
@@ -45,12 +48,12 @@ public static class StorageServer
             {
                 while (true)
                 {
-                    await stream.ReadExactlyAsync(head);
-                    await stream.ReadExactlyAsync(new byte[BitConverter.ToInt32(head, 4)]);
+                    stream.ReadExactly(head);
+                    stream.ReadExactly(new byte[BitConverter.ToInt32(head, 4)]);
                     var reply = new byte[12];
                     Array.Copy(head, reply, 4);
                     BitConverter.GetBytes(4).CopyTo(reply, 4);
-                    await stream.WriteAsync(reply);
+                    stream.Write(reply);
                 }
             }
             catch (Exception)

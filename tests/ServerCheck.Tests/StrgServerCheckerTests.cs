@@ -5,7 +5,6 @@ using System.IO;
 using System.Net;
 using System.Net.Sockets;
 using System.Threading;
-using System.Threading.Tasks;
 using ServerCheck;
 using Xunit;
 
@@ -57,7 +56,7 @@ public class StrgServerCheckerTests : IDisposable
     [Fact]
     public void CheckAgainstTheStorageServerIsTrue()
     {
-        _ = StorageServer.Serve(UseFreeMasterPort());
+        StorageServer.Serve(UseFreeMasterPort());
         var (result, events) = Check();
         Assert.True(result);
         Assert.Equal(new[] { true }, events);
@@ -67,7 +66,7 @@ public class StrgServerCheckerTests : IDisposable
     [Fact]
     public void TimerRaisesEventEachTickUntilStopped()
     {
-        _ = StorageServer.Serve(UseFreeMasterPort());
+        StorageServer.Serve(UseFreeMasterPort());
         var checker = new StrgServerChecker(1000, 500, 250, 2); // a check takes at most 1 s, less than a tick
         var events = new System.Collections.Concurrent.ConcurrentQueue<bool>();
         checker.Event += e => events.Enqueue(e.ResponseCode);
@@ -94,28 +93,38 @@ public class StrgServerCheckerTests : IDisposable
     public void MissingMasterPortFallsBackTo4505()
     {
         File.WriteAllText(Ini, "[Common]\n");
-        try { _ = StorageServer.Serve(4506); }
+        try { StorageServer.Serve(4506); }
         catch (SocketException) { } // a stand-in started by hand listens there already
         Assert.True(Check().result);
         Assert.Contains("[ERROR] CheckHeartBeat ConnectSession MasterPort", m_Log.ToString());
     }
 
     // A server that answers the login with loginResult and each heartbeat with heartBeatResult; null leaves it unanswered.
-    static async Task Serve(int port, int? loginResult, int? heartBeatResult)
+    static void Serve(int port, int? loginResult, int? heartBeatResult)
     {
         var listener = new TcpListener(IPAddress.Loopback, port);
         listener.Start();
-        using TcpClient client = await listener.AcceptTcpClientAsync();
-        NetworkStream stream = client.GetStream();
-        var head = new byte[8];
-        while (true)
+        new Thread(() =>
         {
-            await stream.ReadExactlyAsync(head);
-            await stream.ReadExactlyAsync(new byte[BitConverter.ToInt32(head, 4)]);
-            int? result = BitConverter.ToInt32(head, 0) == 1 ? loginResult : heartBeatResult;
-            if (result != null)
-                await stream.WriteAsync(new byte[] { head[0], 0, 0, 0, 4, 0, 0, 0, (byte)result, 0, 0, 0 });
-        }
+            using TcpClient client = listener.AcceptTcpClient();
+            NetworkStream stream = client.GetStream();
+            var head = new byte[8];
+            try
+            {
+                while (true)
+                {
+                    stream.ReadExactly(head);
+                    stream.ReadExactly(new byte[BitConverter.ToInt32(head, 4)]);
+                    int? result = BitConverter.ToInt32(head, 0) == 1 ? loginResult : heartBeatResult;
+                    if (result != null)
+                        stream.Write(new byte[] { head[0], 0, 0, 0, 4, 0, 0, 0, (byte)result, 0, 0, 0 });
+                }
+            }
+            catch (IOException)
+            {
+                // the checker closed the session
+            }
+        }) { IsBackground = true }.Start();
     }
 
     [Theory]
@@ -125,7 +134,7 @@ public class StrgServerCheckerTests : IDisposable
     [InlineData(0, null)]    // heartbeat unanswered
     public void RefusedOrUnansweredIsFalse(int? loginResult, int? heartBeatResult)
     {
-        _ = Serve(UseFreeMasterPort(), loginResult, heartBeatResult);
+        Serve(UseFreeMasterPort(), loginResult, heartBeatResult);
         Assert.False(Check().result);
     }
 }
