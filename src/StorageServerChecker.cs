@@ -30,7 +30,7 @@ namespace ServerCheck
         int m_nCheckTime = 10000;
         int m_nConnectionTime = 10000;
         int m_nHeartBeatTime = 10000;
-        int n_nHeartBeatRetry = 3;
+        int m_nHeartBeatRetry = 3;
 
         public StrgServerChecker()
         {
@@ -45,7 +45,7 @@ namespace ServerCheck
             m_nCheckTime = nCheckTime;
             m_nConnectionTime = nConnectionTime;
             m_nHeartBeatTime = HeartBeatTime;
-            n_nHeartBeatRetry = HeartBeatRetry;
+            m_nHeartBeatRetry = HeartBeatRetry;
 
             m_ResCode = ResponseCode.Default;
 
@@ -165,7 +165,7 @@ namespace ServerCheck
 
             if (ConnectSession(m_nConnectionTime))
             {
-                if (!SendHeartBeat(m_nHeartBeatTime, n_nHeartBeatRetry))
+                if (!SendHeartBeat(m_nHeartBeatTime, m_nHeartBeatRetry))
                 {
                     NVRUtil.OutputDebugString( "CheckHeartBeat SendHeartBeat false", "NULL", "NULL", (int)MSLib.Debugger.DebugLevel.L5_Information);
                 }
