@@ -80,7 +80,7 @@ namespace ServerCheck
                 m_Timer.Change(System.Threading.Timeout.Infinite, System.Threading.Timeout.Infinite);
                 System.Threading.WaitHandle destroyEvent = new System.Threading.AutoResetEvent(false);
                 m_Timer.Dispose(destroyEvent);
-                destroyEvent.WaitOne(-1, false);
+                destroyEvent.WaitOne(System.Threading.Timeout.Infinite, false);
                 destroyEvent.Close();
                 m_Timer = null;
             }
