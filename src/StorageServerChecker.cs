@@ -61,8 +61,7 @@ namespace ServerCheck
             DateTime dt = System.DateTime.UtcNow;
             int iKey = dt.Year * 1000000 + dt.Month * 10000 + dt.Day * 100 + dt.Hour;
             System.Random random = new System.Random(iKey);
-            string sTempId = random.Next(1000000, System.Int32.MaxValue).ToString();
-            return sTempId;
+            return random.Next(1000000, System.Int32.MaxValue).ToString();
         }
 
         public void StartTimer(int nTime)
