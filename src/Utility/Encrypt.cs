@@ -19,8 +19,8 @@ namespace ServerCheck.Utility
                     aesAlg.Key = Encoding.UTF8.GetBytes(strKey);
                     aesAlg.IV = Encoding.UTF8.GetBytes(strIV);
 
-                    byte[] bInputText = EncryptStringToBytes_Aes(InputText, aesAlg.Key, aesAlg.IV);
-                    return Convert.ToBase64String(bInputText);
+                    byte[] bEncrypted = EncryptStringToBytes_Aes(InputText, aesAlg.Key, aesAlg.IV);
+                    return Convert.ToBase64String(bEncrypted);
                 }
             }
             catch
