@@ -21,6 +21,7 @@ namespace ServerCheck
         StorageControlSession session;
 
         System.Threading.Timer m_Timer;
+        readonly object m_TimerLock = new object();
 
         ResponseCode m_ResCode;
 
@@ -154,7 +155,16 @@ namespace ServerCheck
 
         private void OnTimer(object state)
         {
-            CheckHeartBeat();
+            if (!System.Threading.Monitor.TryEnter(m_TimerLock))
+                return;
+            try
+            {
+                CheckHeartBeat();
+            }
+            finally
+            {
+                System.Threading.Monitor.Exit(m_TimerLock);
+            }
         }
 
         public bool CheckHeartBeat()

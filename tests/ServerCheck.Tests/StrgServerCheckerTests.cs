@@ -81,6 +81,27 @@ public class StrgServerCheckerTests : IDisposable
     }
 
     [Fact]
+    public void TimerTicksDoNotOverlapALongerCheck()
+    {
+        StorageServer.Serve(UseFreeMasterPort());
+        var checker = new StrgServerChecker(1000, 500, 250, 2);
+        int running = 0, most = 0;
+        var events = new System.Collections.Concurrent.ConcurrentQueue<bool>();
+        checker.Event += e =>
+        {
+            most = Math.Max(most, Interlocked.Increment(ref running));
+            events.Enqueue(e.ResponseCode);
+            Thread.Sleep(500); // the check outlasts the 100 ms tick
+            Interlocked.Decrement(ref running);
+        };
+        checker.StartTimer(100);
+        Thread.Sleep(1500);
+        checker.StopTimer();
+        Assert.Equal(1, most);
+        Assert.All(events, Assert.True);
+    }
+
+    [Fact]
     public void NothingListeningIsFalse()
     {
         UseFreeMasterPort();
