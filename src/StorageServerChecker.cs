@@ -112,6 +112,7 @@ namespace ServerCheck
             session = new StorageControlSession("127.0.0.1", nMasterPort + 1, GetTempId(), "", VNPE_MODE.MODE_WEB_SETUP);
             session.Response += new ControlSession.DeviceEventSink(session_Response);
 
+            m_ResCode = ResponseCode.Default;
             session.RequestConnect();
 
             m_ResponseEvent_Connect.Reset();
