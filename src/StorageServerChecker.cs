@@ -113,9 +113,9 @@ namespace ServerCheck
             session.Response += new ControlSession.DeviceEventSink(session_Response);
 
             m_ResCode = ResponseCode.Default;
+            m_ResponseEvent_Connect.Reset();
             session.RequestConnect();
 
-            m_ResponseEvent_Connect.Reset();
             m_ResponseEvent_Connect.WaitOne(nTime);
 
             if (m_ResCode == ResponseCode.Authenticate_OK || m_ResCode == ResponseCode.MediaInfo_OK)
@@ -138,9 +138,9 @@ namespace ServerCheck
                         return false;
                     }
 
+                    m_ResponseEvent_HeartBeat.Reset();
                     session.RequestHeartBeat();
 
-                    m_ResponseEvent_HeartBeat.Reset();
                     m_ResponseEvent_HeartBeat.WaitOne(nTime);
 
                     if (m_ResCode == ResponseCode.HeartBeat_Ok)
